@@ -62,10 +62,10 @@ namespace Nop.Services.Configuration
 
         public Setting GetSetting(string key, int storeId = 0, bool loadSharedValueIfNotFound = false)
         {
-            key = key.Trim().ToLowerInvariant();
-            var setting = _database.Settings.FirstOrDefault(s => s.Name == key && s.StoreId == storeId);
+            key = key.Trim();
+            var setting = _database.Settings.FirstOrDefault(s => s.StoreId == storeId && key.Equals(s.Name, StringComparison.OrdinalIgnoreCase));
             if (setting == null && storeId > 0 && loadSharedValueIfNotFound)
-                setting = _database.Settings.FirstOrDefault(s => s.Name == key && s.StoreId == 0);
+                setting = _database.Settings.FirstOrDefault(s => s.StoreId == 0 && key.Equals(s.Name, StringComparison.OrdinalIgnoreCase));
             return setting;
         }
 

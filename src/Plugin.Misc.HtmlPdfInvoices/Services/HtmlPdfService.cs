@@ -179,7 +179,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 			var pdfFooter = new PdfFooter();
 			pdfWriter.PageEvent = pdfFooter;
 
-			string path = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "Plugins\\\\Misc.PDF\\\\ScriptPDFPlugin.txt";
+			string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory.ToString(), "Plugins", "Misc.PDF", "ScriptPDFPlugin.txt");
             string code = File.ReadAllText(path);
             
 
