@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Nop.Core;
 using Nop.Core.Data;
 using Nop.Core.Domain.Catalog;
@@ -96,12 +97,12 @@ namespace Nop.Plugin.Misc.Pdf.Tests
         }
 
         /// <summary>
-        /// The words of each page, joined by spaces
+        /// The words of each page, joined by single spaces
         /// </summary>
         public static string[] Pages(byte[] pdf)
         {
             using (var document = PdfDocument.Open(pdf))
-                return document.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToArray();
+                return document.GetPages().Select(p => Regex.Replace(string.Join(" ", p.GetWords().Select(w => w.Text)).Replace('\u00A0', ' '), @"\s+", " ")).ToArray();
         }
 
         private MemoryDatabase CreateStore()

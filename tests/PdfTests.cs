@@ -1,0 +1,193 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Nop.Core;
+using Nop.Services.Configuration;
+using UglyToad.PdfPig;
+using Xunit;
+
+namespace Nop.Plugin.Misc.Pdf.Tests
+{
+    public class PdfTests
+    {
+        /// <summary>
+        /// The plugin installed with its default templates, less the logo that can't be loaded here
+        /// </summary>
+        public static TestHost StartWithoutLogo()
+        {
+            var host = TestHost.Start();
+            var settingService = host.Resolve<ISettingService>();
+            foreach (var key in new[] { "HtmlPdfSettings.Header", "HtmlPdfSettings.Shipment_Header" })
+                host.SetSetting(key, Regex.Replace(settingService.GetSettingByKey<string>(key), "<img[^>]*>", ""));
+            return host;
+        }
+
+        private static int Count(string text, string part)
+        {
+            return Regex.Matches(text, Regex.Escape(part)).Count;
+        }
+
+        [Fact]
+        public void Invoices_show_each_orders_data_in_the_default_templates()
+        {
+            var host = StartWithoutLogo();
+
+            var pages = TestHost.Pages(host.PrintInvoices(new[] { host.Order(1), host.Order(2) }));
+
+            var first = Array.FindIndex(pages, p => p.Contains("Order ID: 1 (Processing)"));
+            var second = Array.FindIndex(pages, p => p.Contains("Order ID: 2 (Processing)"));
+            Assert.True(first >= 0 && second > first);
+            var firstInvoice = string.Join(" ", pages.Take(second));
+            foreach (var text in new[] { "Blue Shirt", "SHIRT-1", "$12.10", "$24.20", "Red Mug", "$6.05", "Sub-total $30.25", "Shipping $4.75",
+                "Tax $5.25", "Total $35.00", "Payment method: Payments.CheckMoneyOrder", "Jane Doe", "Berlin", "Please ring twice",
+                "Thank you for your purchase!", "TRIAL VERSION peldera" })
+                Assert.Contains(text, firstInvoice);
+            Assert.DoesNotContain("Internal remark", firstInvoice);
+            Assert.Contains("$18.15", string.Join(" ", pages.Skip(second)));
+        }
+
+        [Fact]
+        public void Copies_and_orientation_follow_the_settings()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.InvoicePrintCopy", 2);
+            host.SetSetting("HtmlPdfSettings.HorizontalOrientation", true);
+
+            var pdf = host.PrintInvoices(new[] { host.Order(1) });
+
+            Assert.Equal(2, Count(string.Join(" ", TestHost.Pages(pdf)), "Order ID: 1 "));
+            using (var document = PdfDocument.Open(pdf))
+                Assert.All(document.GetPages(), p => Assert.True(p.Width > p.Height));
+        }
+
+        [Fact]
+        public void Constant_header_footer_and_paging_are_on_every_page()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.ShowPagingFooter", true);
+            host.SetSetting("HtmlPdfSettings.ConstHeader", "<p>ACME constant header</p>");
+            host.SetSetting("HtmlPdfSettings.ConstFooter", "<p>@T(HtmlPDFInvoice.Company) constant footer</p>");
+
+            var pages = TestHost.Pages(host.PrintInvoices(new[] { host.Order(1), host.Order(2) }));
+
+            Assert.True(pages.Length >= 2);
+            for (int i = 0; i < pages.Length; i++)
+            {
+                Assert.Contains("ACME constant header", pages[i]);
+                Assert.Contains("Company constant footer", pages[i]);
+                Assert.Contains(string.Format("Page {0} of {1}", i + 1, pages.Length), pages[i]);
+            }
+        }
+
+        [Fact]
+        public void A_vendor_sees_only_its_own_products()
+        {
+            var host = StartWithoutLogo();
+
+            var text = string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) }, vendorId: 2)));
+
+            Assert.Contains("Red Mug", text);
+            Assert.DoesNotContain("Blue Shirt", text);
+        }
+
+        [Fact]
+        public void Diacritical_marks_switch_the_text_to_the_embedded_font()
+        {
+            var host = StartWithoutLogo();
+            Func<string> fontOfWatermark = () =>
+            {
+                using (var document = PdfDocument.Open(host.PrintInvoices(new[] { host.Order(2) })))
+                    return document.GetPages().SelectMany(p => p.GetWords()).First(w => w.Text == "TRIAL").Letters[0].FontName;
+            };
+
+            Assert.Contains("FreeSans", fontOfWatermark());
+            host.SetSetting("HtmlPdfSettings.diacriticalMarks", true);
+            Assert.Contains("FreeSerif", fontOfWatermark());
+        }
+
+        [Fact]
+        public void Right_to_left_lays_table_cells_from_the_right()
+        {
+            var host = StartWithoutLogo();
+            Func<bool> nameRightOfTotal = () =>
+            {
+                using (var document = PdfDocument.Open(host.PrintInvoices(new[] { host.Order(2) })))
+                {
+                    var words = document.GetPages().SelectMany(p => p.GetWords()).ToList();
+                    return words.First(w => w.Text == "Mug").BoundingBox.Left > words.First(w => w.Text == "$18.15").BoundingBox.Left;
+                }
+            };
+
+            Assert.False(nameRightOfTotal());
+            host.SetSetting("HtmlPdfSettings.UseDirectionRtl", true);
+            Assert.True(nameRightOfTotal());
+        }
+
+        [Fact]
+        public void Images_the_barcode_and_one_that_cannot_be_loaded()
+        {
+            var host = TestHost.Start();
+            var text = string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) })));
+            Assert.Contains("Error occurred", text);
+            Assert.DoesNotContain("Blue Shirt", text);
+
+            host.SetSetting("HtmlPdfSettings.Header", "<p>Order {OrderId}</p><img src=\"{BarCode}\" width=\"80\" height=\"80\" />");
+            host.SetSetting("HtmlPdfSettings.BarCodeTextOrder", "Order {N}");
+            using (var document = PdfDocument.Open(host.PrintInvoices(new[] { host.Order(1) })))
+                Assert.Single(document.GetPage(1).GetImages());
+            Assert.NotEmpty(Directory.GetFiles(CommonHelper.MapPath("~/content/images/thumbs/"), "br_1_*.jpg"));
+        }
+
+        [Fact]
+        public void Packaging_slips_show_the_shipment_and_its_items()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.ConstHeader", "<p>ACME constant header</p>");
+            var shipment = host.Order(1).Shipments[0];
+
+            var text = string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { shipment })));
+            foreach (var part in new[] { "Shipment Id: 7", "Tracking number: TRACK-0042", "Order ID: 1", "Blue Shirt", "SHIRT-1", "0.40 [kg]",
+                "30.00 x 20.00 x 2.00 [cm]", "Total wight: 1.10 [kg]", "TRIAL VERSION peldera" })
+                Assert.Contains(part, text);
+            Assert.DoesNotContain("Red Mug", text);
+            Assert.DoesNotContain("ACME constant header", text);
+
+            host.SetSetting("HtmlPdfSettings.UseInShipment", true);
+            Assert.Contains("ACME constant header", string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { shipment }))));
+        }
+
+        [Fact]
+        public void A_slip_needs_a_shipping_address_unless_picked_up_in_store()
+        {
+            var host = StartWithoutLogo();
+            var shipment = host.Order(1).Shipments[0];
+            shipment.Order.ShippingAddress = null;
+
+            Assert.Throws<NopException>(() => host.PrintSlips(new[] { shipment }));
+
+            shipment.Order.PickUpInStore = true;
+            Assert.Contains("TRACK-0042", string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { shipment }))));
+        }
+
+        [Fact]
+        public void The_script_rewrites_the_invoice_when_UseScript_is_on()
+        {
+            var host = StartWithoutLogo();
+            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "Misc.PDF", "ScriptPDFPlugin.txt");
+            var original = File.ReadAllText(path);
+            try
+            {
+                File.WriteAllText(path, original.Replace("return header;", "return \"<p>Scripted for \" + order.Customer.Email + \"</p>\" + header;"));
+                Assert.DoesNotContain("Scripted for", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) }))));
+
+                host.SetSetting("HtmlPdfSettings.UseScript", true);
+                Assert.Contains("Scripted for jane@shop.test", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) }))));
+            }
+            finally
+            {
+                File.WriteAllText(path, original);
+            }
+        }
+    }
+}
