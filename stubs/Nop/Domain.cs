@@ -31,7 +31,6 @@ namespace Nop.Core.Domain.Localization
     {
         public string Name { get; set; }
         public string LanguageCulture { get; set; }
-        public bool Rtl { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
     }
@@ -157,9 +156,7 @@ namespace Nop.Core.Domain.Security
 {
     public class PermissionRecord : BaseEntity
     {
-        public string Name { get; set; }
         public string SystemName { get; set; }
-        public string Category { get; set; }
     }
 }
 
@@ -178,7 +175,6 @@ namespace Nop.Core.Domain.Customers
 
     public class CustomerRole : BaseEntity
     {
-        public string Name { get; set; }
         public string SystemName { get; set; }
         public bool Active { get; set; }
         public List<PermissionRecord> PermissionRecords { get; set; } = new List<PermissionRecord>();
@@ -240,7 +236,6 @@ namespace Nop.Core.Domain.Media
     public enum PictureType
     {
         Entity = 1,
-        Avatar = 10,
     }
 
     public class Picture : BaseEntity

@@ -630,7 +630,7 @@ namespace Nop.Services.Security
 {
     public static class StandardPermissionProvider
     {
-        public static readonly PermissionRecord ManagePlugins = new PermissionRecord { Name = "Admin area. Manage Plugins", SystemName = "ManagePlugins", Category = "Configuration" };
+        public static readonly PermissionRecord ManagePlugins = new PermissionRecord { SystemName = "ManagePlugins" };
     }
 
     public interface IPermissionService
