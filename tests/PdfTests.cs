@@ -140,6 +140,21 @@ namespace Nop.Plugin.Misc.Pdf.Tests
         }
 
         [Fact]
+        public void ReverseCharge_prints_the_text_of_the_billing_country_and_the_items_tax()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.Footer", "<p>RC[{ReverseCharge}]</p>");
+            var untaxed = host.Order(2);
+            untaxed.OrderItems[0].UnitPriceInclTax = untaxed.OrderItems[0].UnitPriceExclTax;
+            Func<int, string> reverseCharge = id => Regex.Match(string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(id) }))), @"RC\[([^\]]*)\]").Groups[1].Value;
+
+            Assert.Equal("VAT charged: no reverse charge", reverseCharge(1));
+            Assert.Equal("Reverse charge: VAT to be accounted for by the recipient", reverseCharge(2));
+            untaxed.BillingAddress.Country.SubjectToVat = false;
+            Assert.Equal("Export outside the EU: exempt from VAT", reverseCharge(2));
+        }
+
+        [Fact]
         public void Packaging_slips_show_the_shipment_and_its_items()
         {
             var host = StartWithoutLogo();

@@ -177,6 +177,9 @@ namespace Nop.Plugin.Misc.Pdf
 
             this.AddOrUpdatePluginLocaleResource("HtmlPDFInvoice.TaxRate", "Rate {0}");
             this.AddOrUpdatePluginLocaleResource("HtmlPDFInvoice.TaxRates", "{0} : {1}");
+            this.AddOrUpdatePluginLocaleResource("HtmlPDFInvoice.NoReverseCharge", "VAT charged: no reverse charge");
+            this.AddOrUpdatePluginLocaleResource("HtmlPDFInvoice.ReverseCharge", "Reverse charge: VAT to be accounted for by the recipient");
+            this.AddOrUpdatePluginLocaleResource("HtmlPDFInvoice.ReverseCharge2", "Export outside the EU: exempt from VAT");
             
         }
         
