@@ -40,13 +40,17 @@ namespace iTextSharp.text
             return true;
         }
 
+        // Starts the first page, with the size and margins set so far.
         public void Open()
         {
             if (open || closed)
                 return;
             open = true;
             if (Writer != null)
+            {
                 Writer.Open();
+                Writer.Page();
+            }
         }
 
         public bool Add(IElement element)

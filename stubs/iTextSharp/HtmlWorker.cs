@@ -192,14 +192,14 @@ namespace iTextSharp.text.html.simpleparser
             }
         }
 
-        // Columns: the most cells in a row (short rows are filled with empty cells); widths from the cells'
-        // percentages, cells without one share the rest.
+        // Columns: the most cells in a row, a cell counted as its colspan (short rows are filled with empty cells);
+        // widths from the percentages of cells that span one column, cells without one share the rest.
         private static PdfPTable Table(HtmlNode node, Look look)
         {
             var rows = new List<HtmlNode>();
             Rows(node, rows);
             var cells = rows.Select(tr => tr.ChildNodes.Where(n => n.Name.ToLowerInvariant() == "td" || n.Name.ToLowerInvariant() == "th").ToList()).ToList();
-            int columns = Math.Max(1, cells.Count == 0 ? 1 : cells.Max(r => r.Count));
+            int columns = Math.Max(1, cells.Count == 0 ? 1 : cells.Max(r => r.Sum(td => Math.Max(1, td.GetAttributeValue("colspan", 1)))));
             var table = new PdfPTable(columns);
             table.WidthPercentage = ParseNumber(node.GetAttributeValue("width", ""), "%") ?? 100;
             table.HorizontalAlignment = ParseAlign(node.GetAttributeValue("align", ""), Element.ALIGN_LEFT);
@@ -210,21 +210,24 @@ namespace iTextSharp.text.html.simpleparser
             for (int r = 0; r < rows.Count; r++)
             {
                 Look rowLook = Apply(rows[r], "tr", look);
-                for (int i = 0; i < columns; i++)
+                for (int i = 0, k = 0; i < columns; k++)
                 {
                     var cell = new PdfPCell { Border = border };
-                    if (i < cells[r].Count)
+                    if (k < cells[r].Count)
                     {
-                        HtmlNode td = cells[r][i];
+                        HtmlNode td = cells[r][k];
                         Look cellLook = Apply(td, td.Name.ToLowerInvariant(), rowLook);
                         string styleWidth = Regex.Match(td.GetAttributeValue("style", ""), @"(?<![\w-])width\s*:\s*([^;]*)").Groups[1].Value;
-                        widths[i] = widths[i] ?? ParseNumber(td.GetAttributeValue("width", ""), "%") ?? ParseNumber(styleWidth, "%");
+                        cell.Colspan = Math.Max(1, td.GetAttributeValue("colspan", 1));
+                        if (cell.Colspan == 1)
+                            widths[i] = widths[i] ?? ParseNumber(td.GetAttributeValue("width", ""), "%") ?? ParseNumber(styleWidth, "%");
                         var worker = new HTMLWorker(cell.CompositeElements);
                         worker.Children(td, cellLook);
                         worker.Flush();
                         cell.HorizontalAlignment = cellLook.Align;
                     }
                     table.AddCell(cell);
+                    i += cell.Colspan;
                 }
             }
             float given = widths.Sum(w => w ?? 0);

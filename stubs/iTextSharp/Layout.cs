@@ -218,7 +218,10 @@ namespace iTextSharp.text.pdf
                 total += w;
             for (int i = 0; i < row.Length && i < cw.Length; i++)
             {
-                var c = new Cell { Source = row[i], X = off + (rtl ? total - x - cw[i] : x), W = cw[i] };
+                float w = 0;
+                for (int j = i; j < cw.Length && j < i + (row[i] == null ? 1 : Math.Max(1, row[i].Colspan)); j++)
+                    w += cw[j];
+                var c = new Cell { Source = row[i], X = off + (rtl ? total - x - w : x), W = w };
                 x += cw[i];
                 if (c.Source == null)
                     continue;

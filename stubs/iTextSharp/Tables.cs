@@ -1,4 +1,5 @@
 // iTextSharp 5 stand-in (not served): PdfPTable, PdfPRow and PdfPCell; Layout.cs lays them out, PDFsharp draws them.
+using System;
 using System.Collections.Generic;
 using iTextSharp.text;
 
@@ -9,6 +10,7 @@ namespace iTextSharp.text.pdf
         public PdfPCell()
         {
             Border = Rectangle.BOX;
+            Colspan = 1;
             CompositeElements = new List<IElement>();
         }
 
@@ -21,6 +23,7 @@ namespace iTextSharp.text.pdf
         public int Border { get; set; }
         // Used for Phrase (text mode); composite content keeps its own paragraph alignment.
         public int HorizontalAlignment { get; set; }
+        public int Colspan { get; set; }
 
         public void AddElement(IElement element)
         {
@@ -69,9 +72,11 @@ namespace iTextSharp.text.pdf
         public int HorizontalAlignment { get; set; }
         public List<Chunk> Chunks { get { return new List<Chunk>(); } }
 
+        // A cell spanning n columns leaves null in the row's n - 1 places after it.
         public void AddCell(PdfPCell cell)
         {
-            pending[filled++] = cell;
+            pending[filled] = cell;
+            filled += Math.Max(1, Math.Min(cell.Colspan, columns - filled));
             if (filled == columns)
             {
                 Rows.Add(new PdfPRow(pending));
