@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Nop.Core;
 using Nop.Services.Configuration;
+using Nop.Services.Localization;
 using UglyToad.PdfPig;
 using Xunit;
 
@@ -81,6 +82,41 @@ namespace Nop.Plugin.Misc.Pdf.Tests
         }
 
         [Fact]
+        public void Card_tokens_print_the_masked_number_and_never_the_security_code()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.Footer", "<p>Card [{CardNumber}] code [{CardCvv2}]</p>");
+            var order = host.Order(1);
+            order.CardNumber = "4111111111111111";
+            order.MaskedCreditCardNumber = "************1111";
+            order.CardCvv2 = "737";
+
+            var text = string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { order })));
+
+            Assert.Contains("Card [************1111] code []", text);
+            Assert.DoesNotContain("4111111111111111", text);
+        }
+
+        [Fact]
+        public void Tax_sums_and_amounts_are_line_totals_in_the_customers_currency()
+        {
+            var host = StartWithoutLogo();
+            host.Plugin.AddOrUpdatePluginLocaleResource("HtmlPDFInvoice.TaxRates", "{0}: {1} net {2} gross {3}");
+            host.SetSetting("HtmlPdfSettings.Footer", "<p>{TaxRates}</p>");
+            host.SetSetting("HtmlPdfSettings.Products", "<p>{ProductName} VAT {VatAmount}</p>");
+            host.SetSetting("HtmlPdfSettings.Shipment_Products", "<p>{ProductName} VAT {VatAmount}</p>");
+            var order = host.Order(1);
+            order.TaxRates = "21:5.25;";
+            order.CurrencyRate = 2;
+
+            var text = string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { order })));
+
+            Assert.Contains("Rate 21: $10.50 net $50.00 gross $60.50", text);
+            Assert.Contains("Blue Shirt VAT $8.40", text);
+            Assert.Contains("Blue Shirt VAT $8.40", string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { order.Shipments[0] }))));
+        }
+
+        [Fact]
         public void A_vendor_sees_only_its_own_products()
         {
             var host = StartWithoutLogo();
@@ -122,6 +158,19 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             Assert.False(nameRightOfTotal());
             host.SetSetting("HtmlPdfSettings.UseDirectionRtl", true);
             Assert.True(nameRightOfTotal());
+        }
+
+        [Fact]
+        public void Right_to_left_takes_cells_that_span_columns()
+        {
+            var host = StartWithoutLogo();
+            var table = "<table><tr><td colspan=\"2\">Spanned</td></tr><tr><td><table><tr><td colspan=\"2\">Inner</td></tr><tr><td>x</td><td>y</td></tr></table></td><td>b</td></tr></table>";
+            host.SetSetting("HtmlPdfSettings.Footer", table);
+            host.SetSetting("HtmlPdfSettings.Shipment_Footer", table);
+            host.SetSetting("HtmlPdfSettings.UseDirectionRtl", true);
+
+            Assert.Contains("Spanned", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) }))));
+            Assert.Contains("Inner", string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { host.Order(1).Shipments[0] }))));
         }
 
         [Fact]
@@ -170,6 +219,21 @@ namespace Nop.Plugin.Misc.Pdf.Tests
 
             host.SetSetting("HtmlPdfSettings.UseInShipment", true);
             Assert.Contains("ACME constant header", string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { shipment }))));
+        }
+
+        [Fact]
+        public void Packaging_slips_follow_the_margin_and_orientation_settings()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.HorizontalOrientation", true);
+            host.SetSetting("HtmlPdfSettings.SlipMarginLeft", 200);
+
+            using (var document = PdfDocument.Open(host.PrintSlips(new[] { host.Order(1).Shipments[0] })))
+                Assert.All(document.GetPages(), p =>
+                {
+                    Assert.True(p.Width > p.Height);
+                    Assert.True(p.GetWords().Min(w => w.BoundingBox.Left) >= 200);
+                });
         }
 
         [Fact]

@@ -404,8 +404,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 					strHeader = strHeader.Replace("{CardType}", _encryptionService.DecryptText(order.CardType, ""));
 					strHeader = strHeader.Replace("{CardName}", _encryptionService.DecryptText(order.CardName, ""));
-					strHeader = strHeader.Replace("{CardNumber}", _encryptionService.DecryptText(order.CardNumber, ""));
-					strHeader = strHeader.Replace("{CardCvv2}", _encryptionService.DecryptText(order.CardCvv2, ""));
+					strHeader = strHeader.Replace("{CardNumber}", cct);
+					strHeader = strHeader.Replace("{CardCvv2}", "");
 
 					var paymentMethod = _paymentService.LoadPaymentMethodBySystemName(order.PaymentMethodSystemName);
 					string paymentMethodStr = paymentMethod != null ? paymentMethod.GetLocalizedFriendlyName(_localizationService, lang.Id, true) : order.PaymentMethodSystemName;
@@ -597,8 +597,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						{
 							var taxRate = string.Format(_localizationService.GetResource("HtmlPDFInvoice.TaxRate", lang.Id, true, "", false), _priceFormatter.FormatTaxRate(item.Key));
 							var retSum = _priceFormatter.FormatPrice(_currencyService.ConvertCurrency(item.Value, order.CurrencyRate), true, order.CustomerCurrencyCode,false, lang);
-							var sumExcl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && Math.Round(((x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax) * 100, 2) == item.Key).Sum(x => x.UnitPriceExclTax);
-							var sumIncl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && Math.Round(((x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax) * 100, 2) == item.Key).Sum(x => x.UnitPriceInclTax);
+							var sumExcl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && Math.Round(((x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax) * 100, 2) == item.Key).Sum(x => x.PriceExclTax);
+							var sumIncl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && Math.Round(((x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax) * 100, 2) == item.Key).Sum(x => x.PriceInclTax);
 
 							string sumAmountexclTax = _priceFormatter.FormatPrice(_currencyService.ConvertCurrency(sumExcl, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang);
 							string sumAmountincllTax = _priceFormatter.FormatPrice(_currencyService.ConvertCurrency(sumIncl, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang);
@@ -718,7 +718,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 							strProducts = strProducts.Replace("{Vat}", vat);
 						}
 						strProducts = strProducts.Replace("{Vat}","");
-						decimal vatAmountInCustomerCurrency = Math.Round(orderItem.PriceInclTax - orderItem.PriceExclTax,2);
+						decimal vatAmountInCustomerCurrency = Math.Round(_currencyService.ConvertCurrency(orderItem.PriceInclTax - orderItem.PriceExclTax, order.CurrencyRate),2);
 						string p18 = _priceFormatter.FormatPrice(vatAmountInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
 						strProducts = strProducts.Replace("{VatAmount}", p18);
 						strProducts = strProducts.Replace("{VatAmountWithoutSuffix}", formatPriceString(vatAmountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
@@ -933,6 +933,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 									{
 										foreach (PdfPCell cell in pdfPRow.GetCells())
 										{
+											if (cell == null)
+												continue;
 											cell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
 											cell.NoWrap = false;
 											if (cell.CompositeElements != null)
@@ -968,6 +970,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 				PdfPRow pdfPRow = pdfPTablek.Rows[k];
 				foreach (PdfPCell pdfPCell in pdfPRow.GetCells())
 				{
+					if (pdfPCell == null)
+						continue;
 					pdfPCell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
 					pdfPCell.NoWrap = false;
 					if (pdfPCell.CompositeElements != null)
@@ -1109,7 +1113,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 			var pdfWriter = PdfWriter.GetInstance(doc, stream);
 			var pdfFooter = new PdfFooter();
 			pdfWriter.PageEvent = pdfFooter;
-			doc.Open();
 			//fonts
 			var titleFont = GetFont();
 			titleFont.SetStyle(Font.BOLD);
@@ -1312,7 +1315,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					strHeader = strHeader.Replace("{OrderStatus}", order.OrderStatus.GetLocalizedEnum(_localizationService, lang.Id));
 					strHeader = strHeader.Replace("{PaymentStatus}", order.PaymentStatus.GetLocalizedEnum(_localizationService, lang.Id));
 					strHeader = strHeader.Replace("{ShippingStatus}", order.ShippingStatus.GetLocalizedEnum(_localizationService, lang.Id));
-					strHeader = strHeader.Replace("{MaskedCreditCardNumber}", string.IsNullOrEmpty(order.MaskedCreditCardNumber) ? "" : order.MaskedCreditCardNumber);
+					strHeader = strHeader.Replace("{MaskedCreditCardNumber}", string.IsNullOrEmpty(order.MaskedCreditCardNumber) ? "" : _encryptionService.DecryptText(order.MaskedCreditCardNumber, ""));
 					strHeader = strHeader.Replace("{OrderDate}", _dateTimeHelper.ConvertToUserTime(order.CreatedOnUtc, DateTimeKind.Utc).ToString(myHtmlpdfSettings.CustomDateFormatString));
 					strHeader = strHeader.Replace("{OrderDate_Year}", _dateTimeHelper.ConvertToUserTime(order.CreatedOnUtc, DateTimeKind.Utc).ToString("yyyy"));
 					strHeader = strHeader.Replace("{OrderDate_Month}", _dateTimeHelper.ConvertToUserTime(order.CreatedOnUtc, DateTimeKind.Utc).ToString("MM"));
@@ -1588,7 +1591,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 							strProducts = strProducts.Replace("{Vat}", vat);
 						}
 						strProducts = strProducts.Replace("{Vat}", "");
-						decimal vatAmountInCustomerCurrency = Math.Round(orderItem.PriceInclTax - orderItem.PriceExclTax,2);
+						decimal vatAmountInCustomerCurrency = Math.Round(_currencyService.ConvertCurrency(orderItem.PriceInclTax - orderItem.PriceExclTax, order.CurrencyRate),2);
 						string sP4 = _priceFormatter.FormatPrice(vatAmountInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
 						strProducts = strProducts.Replace("{VatAmount}", sP4);
 						productsS += strProducts;
@@ -1787,6 +1790,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 									{
 										foreach (PdfPCell cell in pdfPRow.GetCells())
 										{
+											if (cell == null)
+												continue;
 											cell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
 											cell.NoWrap = false;
 											if (cell.CompositeElements != null)
