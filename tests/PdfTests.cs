@@ -114,6 +114,13 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             Assert.Contains("Rate 21: $10.50 net $50.00 gross $60.50", text);
             Assert.Contains("Blue Shirt VAT $8.40", text);
             Assert.Contains("Blue Shirt VAT $8.40", string.Join(" ", TestHost.Pages(host.PrintSlips(new[] { order.Shipments[0] }))));
+
+            // rounded unit prices: 12.60 and 14.99 are 19% items, though they work out at 18.97%
+            var second = host.Order(2);
+            second.TaxRates = "19:7.17;";
+            var mugs = second.OrderItems.First();
+            mugs.UnitPriceExclTax = 12.60m; mugs.UnitPriceInclTax = 14.99m; mugs.PriceExclTax = 37.80m; mugs.PriceInclTax = 44.97m;
+            Assert.Contains("Rate 19: $7.17 net $37.80 gross $44.97", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { second }))));
         }
 
         [Fact]

@@ -597,8 +597,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						{
 							var taxRate = string.Format(_localizationService.GetResource("HtmlPDFInvoice.TaxRate", lang.Id, true, "", false), _priceFormatter.FormatTaxRate(item.Key));
 							var retSum = _priceFormatter.FormatPrice(_currencyService.ConvertCurrency(item.Value, order.CurrencyRate), true, order.CustomerCurrencyCode,false, lang);
-							var sumExcl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && Math.Round(((x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax) * 100, 2) == item.Key).Sum(x => x.PriceExclTax);
-							var sumIncl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && Math.Round(((x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax) * 100, 2) == item.Key).Sum(x => x.PriceInclTax);
+							var sumExcl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && taxRatesDict.Keys.Concat(new[] { decimal.Zero }).OrderBy(k => Math.Abs(k - (x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax * 100)).First() == item.Key).Sum(x => x.PriceExclTax);
+							var sumIncl = order.OrderItems.Where(x => x.UnitPriceExclTax != decimal.Zero && taxRatesDict.Keys.Concat(new[] { decimal.Zero }).OrderBy(k => Math.Abs(k - (x.UnitPriceInclTax - x.UnitPriceExclTax) / x.UnitPriceExclTax * 100)).First() == item.Key).Sum(x => x.PriceInclTax);
 
 							string sumAmountexclTax = _priceFormatter.FormatPrice(_currencyService.ConvertCurrency(sumExcl, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang);
 							string sumAmountincllTax = _priceFormatter.FormatPrice(_currencyService.ConvertCurrency(sumIncl, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang);
