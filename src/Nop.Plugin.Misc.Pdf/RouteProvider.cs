@@ -1,13 +1,11 @@
 using System.Web.Mvc;
 using System.Web.Routing;
 using Nop.Web.Framework.Mvc.Routes;
-using System.Runtime.CompilerServices;
 
 namespace Nop.Plugin.Misc.Pdf
 {
     public class RouteProvider : IRouteProvider
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RegisterRoutes(RouteCollection routes)
         {
             routes.MapRoute("Nop.Plugin.Misc.Pdf.InstallStringResources",
@@ -26,7 +24,6 @@ namespace Nop.Plugin.Misc.Pdf
 
         public int Priority
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return 1;

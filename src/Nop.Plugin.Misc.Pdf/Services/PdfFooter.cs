@@ -7,7 +7,6 @@ using Nop.Core.Domain.Orders;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.html.simpleparser;
-using System.Runtime.CompilerServices;
 
 namespace Nop.Plugin.Misc.Pdf.Services
 {
@@ -42,12 +41,10 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
         public string Header
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return string.IsNullOrEmpty(_header) ? "" : _header;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _header = value;
@@ -58,12 +55,10 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public string Footer
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return string.IsNullOrEmpty(_footer) ? "" : _footer;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _footer = value;
@@ -74,12 +69,10 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public string FontFileName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return string.IsNullOrEmpty(_fontFileName) ? "FreeSerif.ttf" : _fontFileName;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _fontFileName = value;
@@ -92,7 +85,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public string FooterPagingText
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 var safeDefault = "Page {0} of ";
@@ -102,7 +94,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
                     return safeDefault;
                 return _pagingText;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _pagingText = value;
@@ -113,14 +104,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int FooterPagingFloatX
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_pagingFloatX <= 0)
                     return 0;
                 return _pagingFloatX;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _pagingFloatX = value;
@@ -131,14 +120,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int FooterFloatX
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_footerFloatX <= 0)
                     return 0;
                 return _footerFloatX;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _footerFloatX = value;
@@ -149,14 +136,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int FooterFloatY
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_footerFloatY <= 0)
                     return 0;
                 return _footerFloatY;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _footerFloatY = value;
@@ -167,14 +152,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int HeaderFloatX
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_headerFloatX <= 0)
                     return 0;
                 return _headerFloatX;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _headerFloatX = value;
@@ -185,14 +168,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int HeaderFloatY
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_headerFloatY <= 0)
                     return 0;
                 return _headerFloatY;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _headerFloatY = value;
@@ -203,14 +184,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int FooterPagingFloatY
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_pagingFloatY <= 0)
                     return 0;
                 return _pagingFloatY;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _pagingFloatY = value;
@@ -221,14 +200,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public int FooterPagingFontSize
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_pagingFontSize < 0)
                     return 8;
                 return _pagingFontSize;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _pagingFontSize = value;
@@ -239,12 +216,10 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public bool ShowPagingFooter
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _showPagingFooter;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _showPagingFooter = value;
@@ -256,12 +231,10 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public bool DiacriticalMarks
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _diacriticalMarks;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _diacriticalMarks = value;
@@ -273,9 +246,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// </summary>
         public Order PdfOrder
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _pdfOrder; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _pdfOrder = value; }
         }
         #endregion
@@ -285,10 +256,9 @@ namespace Nop.Plugin.Misc.Pdf.Services
         /// Get the font for output pdf. Set Identity-H, because some languages need unicode
         /// </summary>
         /// <returns>Font</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected Font GetFont()
         {
-            string fontPath = System.IO.Path.Combine(Nop.Core.CommonHelper.MapPath("~/App_Data/Pdf/"), FontFileName);
+            string fontPath = Path.Combine(CommonHelper.MapPath("~/App_Data/Pdf/"), FontFileName);
             BaseFont basefont = BaseFont.CreateFont(fontPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
             Font font = new Font(basefont, 10, Font.NORMAL);
             return font;
@@ -297,7 +267,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
         #region Methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnOpenDocument(PdfWriter writer, Document document)
         {
             try
@@ -316,7 +285,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnEndPage(PdfWriter writer, Document document)
         {
             base.OnEndPage(writer, document);
@@ -624,7 +592,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
             tabFoot.WriteSelectedRows(0, -1, FooterFloatX, document.Bottom + FooterFloatY, writer.DirectContent);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnCloseDocument(PdfWriter writer, Document document)
         {
             base.OnCloseDocument(writer, document);
