@@ -150,7 +150,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 		protected override Font GetFont()
 		{
 			string fontPath = Path.Combine(CommonHelper.MapPath("~/App_Data/Pdf/"), _pdfSettings.FontFileName);
-			var baseFont = BaseFont.CreateFont(fontPath, BaseFont.IDENTITY_H, true);
+			var baseFont = BaseFont.CreateFont(fontPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
 			Font font = new Font(baseFont, 10, Font.NORMAL);
 			if (_htmlpdfSettings.fontSize != 0)
 				font.Size = _htmlpdfSettings.fontSize;
@@ -179,7 +179,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 			var pdfFooter = new PdfFooter();
 			pdfWriter.PageEvent = pdfFooter;
 
-			string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory.ToString(), "Plugins", "Misc.PDF", "ScriptPDFPlugin.txt");
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "Misc.PDF", "ScriptPDFPlugin.txt");
             string code = File.ReadAllText(path);
             
 
@@ -306,7 +306,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 				if (myHtmlpdfSettings.HorizontalOrientation)
 					doc.SetPageSize(PageSize.A4.Rotate());
-				doc.SetMargins((float)myHtmlpdfSettings.InvoiceMarginLeft, (float)myHtmlpdfSettings.InvoiceMarginRight, (float)myHtmlpdfSettings.InvoiceMarginTop, (float)myHtmlpdfSettings.InvoiceMarginBottom);
+				doc.SetMargins(myHtmlpdfSettings.InvoiceMarginLeft, myHtmlpdfSettings.InvoiceMarginRight, myHtmlpdfSettings.InvoiceMarginTop, myHtmlpdfSettings.InvoiceMarginBottom);
 
 			    for (int i = 0; i < numberOfPagesPerOrder; i++)
 			    {	
@@ -392,7 +392,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 									retValue = pair.Key;
 
 								customValuesT = customValuesT + retValue + ": " + pair.Value + " <br />";
-								strHeader = strHeader.Replace("{" + pair.Key.ToString() + "}", pair.Value.ToString());
+								strHeader = strHeader.Replace("{" + pair.Key + "}", pair.Value.ToString());
 
 							}
 							customValuesT = customValuesT.Substring(0, customValuesT.Length - 6);
@@ -807,7 +807,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					List<IElement> htmlarraylist = null;
 					try
 					{
-						byte[] bytes = Encoding.Default.GetBytes(strHeader);
 						TextReader sr = new StringReader(strHeader);
 						htmlarraylist = HTMLWorker.ParseToList(sr, null);
 					}
@@ -823,7 +822,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						{
 							for (int j = 0; j <= (htmlarraylist[k].Chunks.Count - 1); j++)
 							{
-								var x = htmlarraylist[k].Chunks[j].Content;
 								Font xf = this.GetFont();
 								var xo = htmlarraylist[k].Chunks[j].Font;
 								xf.SetStyle(xo.Style);
@@ -927,7 +925,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 								{
 									PrintTable(element as PdfPTable);
 									PdfPTable vT = (PdfPTable)element;
-									vT.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+									vT.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 									vT.DefaultCell.NoWrap = false;
 									foreach (PdfPRow pdfPRow in vT.Rows)
 									{
@@ -935,7 +933,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 										{
 											if (cell == null)
 												continue;
-											cell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+											cell.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 											cell.NoWrap = false;
 											if (cell.CompositeElements != null)
 											{
@@ -962,7 +960,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 			if (!(element is PdfPTable))
 				return;
 			PdfPTable pdfPTablek = (PdfPTable)element;
-			pdfPTablek.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+			pdfPTablek.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 			pdfPTablek.DefaultCell.NoWrap = false;
 
 			for (int k = 0; k < pdfPTablek.Rows.Count; k++)
@@ -972,7 +970,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 				{
 					if (pdfPCell == null)
 						continue;
-					pdfPCell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+					pdfPCell.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 					pdfPCell.NoWrap = false;
 					if (pdfPCell.CompositeElements != null)
 					{
@@ -1021,7 +1019,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 		/// <param name="table">A table to be printed in RTL.</param>
 		private static void PrintTable(PdfPTable table)
 		{
-			table.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+			table.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 			// print every row
 			foreach (PdfPRow row in table.Rows)
 			{
@@ -1031,7 +1029,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					if (cell == null)
 						continue;
 					// print a cell in RTL
-					cell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+					cell.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 					// if the cell contains a subtable, call the PrintTable() method recursively
 					if (cell.CompositeElements != null)
 					{
@@ -1269,7 +1267,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 				if (myHtmlpdfSettings.HorizontalOrientation)
 					doc.SetPageSize(PageSize.A4.Rotate());
-				doc.SetMargins((float)myHtmlpdfSettings.SlipMarginLeft, (float)myHtmlpdfSettings.SlipMarginRight, (float)myHtmlpdfSettings.SlipMarginTop, (float)myHtmlpdfSettings.SlipMarginBottom);
+				doc.SetMargins(myHtmlpdfSettings.SlipMarginLeft, myHtmlpdfSettings.SlipMarginRight, myHtmlpdfSettings.SlipMarginTop, myHtmlpdfSettings.SlipMarginBottom);
 
 				for (int i = 0; i < numberOfPagesPerOrder; i++)
 				{
@@ -1366,7 +1364,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 									retValue = pair.Key;
 
 								customValuesS = customValuesS + retValue + ": " + pair.Value + " <br />";
-								strHeader = strHeader.Replace("{" + pair.Key.ToString() + "}", pair.Value.ToString());
+								strHeader = strHeader.Replace("{" + pair.Key + "}", pair.Value.ToString());
 
 							}
 							customValuesS = customValuesS.Substring(0, customValuesS.Length - 6);
@@ -1659,7 +1657,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					List<IElement> htmlarraylist = null;
 					try
 					{
-						byte[] bytes = Encoding.Default.GetBytes(strHeader);
 						TextReader sr = new StringReader(strHeader);
 						htmlarraylist = HTMLWorker.ParseToList(sr, null);
 					}
@@ -1675,7 +1672,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						{
 							for (int j = 0; j <= (htmlarraylist[k].Chunks.Count - 1); j++)
 							{
-								var x = htmlarraylist[k].Chunks[j].Content;
 
 								Font xf = this.GetFont();
 								var xo = htmlarraylist[k].Chunks[j].Font;
@@ -1784,7 +1780,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 								{
 									PrintTable(element as PdfPTable);
 									PdfPTable vT = (PdfPTable)element;
-									vT.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+									vT.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 									vT.DefaultCell.NoWrap = false;
 									foreach (PdfPRow pdfPRow in vT.Rows)
 									{
@@ -1792,7 +1788,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 										{
 											if (cell == null)
 												continue;
-											cell.RunDirection = Convert.ToInt32(PdfWriter.RUN_DIRECTION_RTL);
+											cell.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
 											cell.NoWrap = false;
 											if (cell.CompositeElements != null)
 											{
