@@ -491,63 +491,51 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					}
 
 					decimal orderSubtotalInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubtotalInclTax, order.CurrencyRate);
-					string p1 = _priceFormatter.FormatPrice(orderSubtotalInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{OrderSubtotalInclTax}", p1);
+					strHeader = strHeader.Replace("{OrderSubtotalInclTax}", _priceFormatter.FormatPrice(orderSubtotalInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 					strHeader = strHeader.Replace("{OrderSubtotalInclTaxWithoutSuffix}", formatPriceString(orderSubtotalInclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderSubtotalExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubtotalExclTax, order.CurrencyRate);
-					string p2 = _priceFormatter.FormatPrice(orderSubtotalExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{OrderSubtotalExclTax}", p2);
+					strHeader = strHeader.Replace("{OrderSubtotalExclTax}", _priceFormatter.FormatPrice(orderSubtotalExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 					strHeader = strHeader.Replace("{OrderSubtotalExclTaxWithoutSuffix}", formatPriceString(orderSubtotalExclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderSubTotalDiscountExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubTotalDiscountExclTax, order.CurrencyRate);
-					string p3 = _priceFormatter.FormatPrice(-orderSubTotalDiscountExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{OrderSubTotalDiscountExclTax}", p3);
+					strHeader = strHeader.Replace("{OrderSubTotalDiscountExclTax}", _priceFormatter.FormatPrice(-orderSubTotalDiscountExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 					strHeader = strHeader.Replace("{OrderSubTotalDiscountExclTaxWithoutSuffix}", formatPriceString(-orderSubTotalDiscountExclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderSubTotalDiscountInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubTotalDiscountInclTax, order.CurrencyRate);
-					string p4 = _priceFormatter.FormatPrice(-orderSubTotalDiscountInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{OrderSubTotalDiscountIncTax}", p4);
+					strHeader = strHeader.Replace("{OrderSubTotalDiscountIncTax}", _priceFormatter.FormatPrice(-orderSubTotalDiscountInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 					strHeader = strHeader.Replace("{OrderSubTotalDiscountIncTaxWithoutSuffix}", formatPriceString(-orderSubTotalDiscountInclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderDiscountInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderDiscount, order.CurrencyRate);
-					string p5 = _priceFormatter.FormatPrice(-orderDiscountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderDiscount}", p5);
+					strHeader = strHeader.Replace("{OrderDiscount}", _priceFormatter.FormatPrice(-orderDiscountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 					strHeader = strHeader.Replace("{OrderDiscountWithoutSuffix}", formatPriceString(orderDiscountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderShippingInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderShippingInclTax, order.CurrencyRate);
-					string p6 = _priceFormatter.FormatShippingPrice(orderShippingInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{OrderShippingInclTax}", p6);
+					strHeader = strHeader.Replace("{OrderShippingInclTax}", _priceFormatter.FormatShippingPrice(orderShippingInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 					strHeader = strHeader.Replace("{OrderShippingInclTaxWithoutSuffix}", formatPriceString(orderShippingInclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderShippingExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderShippingExclTax, order.CurrencyRate);
-					string p7 = _priceFormatter.FormatShippingPrice(orderShippingExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{OrderShippingExclTax}", p7);
+					strHeader = strHeader.Replace("{OrderShippingExclTax}", _priceFormatter.FormatShippingPrice(orderShippingExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 					strHeader = strHeader.Replace("{OrderShippingExclTaxWithoutSuffix}", formatPriceString(orderShippingExclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal paymentMethodAdditionalFeeInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.PaymentMethodAdditionalFeeInclTax, order.CurrencyRate);
-					string p8 = _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeInclTax}", p8);
+					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeInclTax}", _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeInclTaxWithoutSuffix}", formatPriceString(paymentMethodAdditionalFeeInclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal paymentMethodAdditionalFeeExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.PaymentMethodAdditionalFeeExclTax, order.CurrencyRate);
-					string p9 = _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeExclTax}", p9);
+					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeExclTax}", _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeExclTaxWithoutSuffix}", formatPriceString(paymentMethodAdditionalFeeExclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderTax, order.CurrencyRate);
-					string p10 = _priceFormatter.FormatPrice(orderTaxInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderTax}", p10);
+					strHeader = strHeader.Replace("{OrderTax}", _priceFormatter.FormatPrice(orderTaxInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 					strHeader = strHeader.Replace("{OrderTaxWithoutSuffix}", formatPriceString(orderTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderTotalInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderTotal, order.CurrencyRate);
-					string p11 = _priceFormatter.FormatPrice(orderTotalInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderTotal}", p11);
+					strHeader = strHeader.Replace("{OrderTotal}", _priceFormatter.FormatPrice(orderTotalInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 					strHeader = strHeader.Replace("{OrderTotalWithoutSuffix}", formatPriceString(orderTotalInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderNetInCustomerCurrency = orderTotalInCustomerCurrency - orderTaxInCustomerCurrency;
-					string p12 = _priceFormatter.FormatPrice(orderNetInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderNet}", p12);
+					strHeader = strHeader.Replace("{OrderNet}", _priceFormatter.FormatPrice(orderNetInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 					strHeader = strHeader.Replace("{OrderNetWithoutSuffix}", formatPriceString(orderNetInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 					
 					if (strHeader.IndexOf("{CouponCode}") > 0)
@@ -584,8 +572,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 							giftCardss = giftCardss.Substring(0, giftCardss.Length - 2);
 						strHeader = strHeader.Replace("{GiftCard}", giftCardss);
 						decimal giftCardAmountInCustomerCurrency = _currencyService.ConvertCurrency(giftCardAmount, order.CurrencyRate);
-						string p13 = _priceFormatter.FormatPrice(giftCardAmountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-						strHeader = strHeader.Replace("{GiftCardAmount}", p13);
+						strHeader = strHeader.Replace("{GiftCardAmount}", _priceFormatter.FormatPrice(giftCardAmountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 						strHeader = strHeader.Replace("{GiftCardAmountWithoutSuffix}", formatPriceString(giftCardAmountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 					}
 
@@ -691,23 +678,19 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 
 						decimal unitPriceInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.UnitPriceInclTax, order.CurrencyRate);
-						string p14 = _priceFormatter.FormatPrice(unitPriceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-						strProducts = strProducts.Replace("{UnitPriceInclTax}", p14);
+						strProducts = strProducts.Replace("{UnitPriceInclTax}", _priceFormatter.FormatPrice(unitPriceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 						strProducts = strProducts.Replace("{UnitPriceInclTaxWithoutSuffix}", formatPriceString(unitPriceInclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 						decimal unitPriceExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.UnitPriceExclTax, order.CurrencyRate);
-						string p15 = _priceFormatter.FormatPrice(unitPriceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-						strProducts = strProducts.Replace("{UnitPriceExclTax}", p15);
+						strProducts = strProducts.Replace("{UnitPriceExclTax}", _priceFormatter.FormatPrice(unitPriceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 						strProducts = strProducts.Replace("{UnitPriceExclTaxWithoutSuffix}", formatPriceString(unitPriceExclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 						decimal priceInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.PriceInclTax, order.CurrencyRate);
-						string p16 = _priceFormatter.FormatPrice(priceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-						strProducts = strProducts.Replace("{PriceInclTax}", p16);
+						strProducts = strProducts.Replace("{PriceInclTax}", _priceFormatter.FormatPrice(priceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 						strProducts = strProducts.Replace("{PriceInclTaxWithoutSuffix}", formatPriceString(priceInclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 						decimal priceExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.PriceExclTax, order.CurrencyRate);
-						string p17 = _priceFormatter.FormatPrice(priceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-						strProducts = strProducts.Replace("{PriceExclTax}", p17);
+						strProducts = strProducts.Replace("{PriceExclTax}", _priceFormatter.FormatPrice(priceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 						strProducts = strProducts.Replace("{PriceExclTaxWithoutSuffix}", formatPriceString(priceExclTaxInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 						strProducts = strProducts.Replace("{Quantity}", orderItem.Quantity.ToString());
@@ -719,8 +702,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						}
 						strProducts = strProducts.Replace("{Vat}","");
 						decimal vatAmountInCustomerCurrency = Math.Round(_currencyService.ConvertCurrency(orderItem.PriceInclTax - orderItem.PriceExclTax, order.CurrencyRate),2);
-						string p18 = _priceFormatter.FormatPrice(vatAmountInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-						strProducts = strProducts.Replace("{VatAmount}", p18);
+						strProducts = strProducts.Replace("{VatAmount}", _priceFormatter.FormatPrice(vatAmountInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 						strProducts = strProducts.Replace("{VatAmountWithoutSuffix}", formatPriceString(vatAmountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 						strProducts = strProducts.Replace("{UnitVatAmount}", _priceFormatter.FormatPrice(vatAmountInCustomerCurrency / orderItem.Quantity, true, order.CustomerCurrencyCode, lang, false));
 
@@ -751,10 +733,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 					if (order.RedeemedRewardPointsEntry != null)
 					{
-						string rws = string.Format(_localizationService.GetResource("PDFInvoice.RewardPoints", lang.Id, true, "", false), -order.RedeemedRewardPointsEntry.Points);
-						string rwsA = _priceFormatter.FormatPrice(-_currencyService.ConvertCurrency(order.RedeemedRewardPointsEntry.UsedAmount, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang);
-						strHeader = strHeader.Replace("{RewardPoints}", rws);
-						strHeader = strHeader.Replace("{RewardPointsAmount}", rwsA);
+						strHeader = strHeader.Replace("{RewardPoints}", string.Format(_localizationService.GetResource("PDFInvoice.RewardPoints", lang.Id, true, "", false), -order.RedeemedRewardPointsEntry.Points));
+						strHeader = strHeader.Replace("{RewardPointsAmount}", _priceFormatter.FormatPrice(-_currencyService.ConvertCurrency(order.RedeemedRewardPointsEntry.UsedAmount, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang));
 					}
 
 					strHeader = strHeader.Replace("{RewardPoints}", "<p>&nbsp;</p>");
@@ -1433,52 +1413,40 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 
 					decimal orderSubtotalInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubtotalInclTax, order.CurrencyRate);
-					string oS1 = _priceFormatter.FormatPrice(orderSubtotalInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{OrderSubtotalInclTax}", oS1);
+					strHeader = strHeader.Replace("{OrderSubtotalInclTax}", _priceFormatter.FormatPrice(orderSubtotalInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 
 					decimal orderSubtotalExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubtotalExclTax, order.CurrencyRate);
-					string oS2 = _priceFormatter.FormatPrice(orderSubtotalExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{OrderSubtotalExclTax}", oS2);
+					strHeader = strHeader.Replace("{OrderSubtotalExclTax}", _priceFormatter.FormatPrice(orderSubtotalExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 
 					decimal orderSubTotalDiscountExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubTotalDiscountExclTax, order.CurrencyRate);
-					string oS3 = _priceFormatter.FormatPrice(-orderSubTotalDiscountExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{OrderSubTotalDiscountExclTax}", oS3);
+					strHeader = strHeader.Replace("{OrderSubTotalDiscountExclTax}", _priceFormatter.FormatPrice(-orderSubTotalDiscountExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 
 					decimal orderSubTotalDiscountInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderSubTotalDiscountInclTax, order.CurrencyRate);
-					string oS4 = _priceFormatter.FormatPrice(-orderSubTotalDiscountInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{OrderSubTotalDiscountIncTax}", oS4);
+					strHeader = strHeader.Replace("{OrderSubTotalDiscountIncTax}", _priceFormatter.FormatPrice(-orderSubTotalDiscountInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 
 					decimal orderDiscountInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderDiscount, order.CurrencyRate);
-					string oS5 = _priceFormatter.FormatPrice(-orderDiscountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderDiscount}", oS5);
+					strHeader = strHeader.Replace("{OrderDiscount}", _priceFormatter.FormatPrice(-orderDiscountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 
 					decimal orderShippingInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderShippingInclTax, order.CurrencyRate);
-					string oS6 = _priceFormatter.FormatShippingPrice(orderShippingInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{OrderShippingInclTax}", oS6);
+					strHeader = strHeader.Replace("{OrderShippingInclTax}", _priceFormatter.FormatShippingPrice(orderShippingInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 
 					decimal orderShippingExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderShippingExclTax, order.CurrencyRate);
-					string oS7 = _priceFormatter.FormatShippingPrice(orderShippingExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{OrderShippingExclTax}", oS7);
+					strHeader = strHeader.Replace("{OrderShippingExclTax}", _priceFormatter.FormatShippingPrice(orderShippingExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 
 					decimal paymentMethodAdditionalFeeInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.PaymentMethodAdditionalFeeInclTax, order.CurrencyRate);
-					string oS8 = _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeInclTax}", oS8);
+					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeInclTax}", _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 
 					decimal paymentMethodAdditionalFeeExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.PaymentMethodAdditionalFeeExclTax, order.CurrencyRate);
-					string oS9 = _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeExclTax}", oS9);
+					strHeader = strHeader.Replace("{PaymentMethodAdditionalFeeExclTax}", _priceFormatter.FormatPaymentMethodAdditionalFee(paymentMethodAdditionalFeeExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 
 					decimal orderTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderTax, order.CurrencyRate);
-					string oS10 = _priceFormatter.FormatPrice(orderTaxInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderTax}", oS10);
+					strHeader = strHeader.Replace("{OrderTax}", _priceFormatter.FormatPrice(orderTaxInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 
 					decimal orderTotalInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderTotal, order.CurrencyRate);
-					string oS11 = _priceFormatter.FormatPrice(orderTotalInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderTotal}", oS11);
+					strHeader = strHeader.Replace("{OrderTotal}", _priceFormatter.FormatPrice(orderTotalInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 
 					decimal orderNetInCustomerCurrency = orderTotalInCustomerCurrency - orderTaxInCustomerCurrency;
-					string oS12 = _priceFormatter.FormatPrice(orderNetInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang);
-					strHeader = strHeader.Replace("{OrderNet}", oS12);
+					strHeader = strHeader.Replace("{OrderNet}", _priceFormatter.FormatPrice(orderNetInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 
 					var weight = _measureService.GetMeasureWeightById(_measureSettings.BaseWeightId);
 					var baseWeight = weight != null ? weight.Name : "";
@@ -1548,23 +1516,19 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 
 						decimal unitPriceInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.UnitPriceInclTax, order.CurrencyRate);
-						string sP1 = _priceFormatter.FormatPrice(unitPriceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-						strProducts = strProducts.Replace("{UnitPriceInclTax}", sP1);
+						strProducts = strProducts.Replace("{UnitPriceInclTax}", _priceFormatter.FormatPrice(unitPriceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 
 
 						decimal unitPriceExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.UnitPriceExclTax, order.CurrencyRate);
-						string sP2 = _priceFormatter.FormatPrice(unitPriceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-						strProducts = strProducts.Replace("{UnitPriceExclTax}", sP2);
+						strProducts = strProducts.Replace("{UnitPriceExclTax}", _priceFormatter.FormatPrice(unitPriceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 
 
 						decimal priceInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.PriceInclTax, order.CurrencyRate);
-						string sPx3 = _priceFormatter.FormatPrice(priceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true);
-						strProducts = strProducts.Replace("{PriceInclTax}", sPx3);
+						strProducts = strProducts.Replace("{PriceInclTax}", _priceFormatter.FormatPrice(priceInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
 
 
 						decimal priceExclTaxInCustomerCurrency = _currencyService.ConvertCurrency(orderItem.PriceExclTax, order.CurrencyRate);
-						string sPx4 = _priceFormatter.FormatPrice(priceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-						strProducts = strProducts.Replace("{PriceExclTax}", sPx4);
+						strProducts = strProducts.Replace("{PriceExclTax}", _priceFormatter.FormatPrice(priceExclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 
 
 						strProducts = strProducts.Replace("{Quantity}", orderItem.Quantity.ToString());
@@ -1590,8 +1554,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						}
 						strProducts = strProducts.Replace("{Vat}", "");
 						decimal vatAmountInCustomerCurrency = Math.Round(_currencyService.ConvertCurrency(orderItem.PriceInclTax - orderItem.PriceExclTax, order.CurrencyRate),2);
-						string sP4 = _priceFormatter.FormatPrice(vatAmountInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false);
-						strProducts = strProducts.Replace("{VatAmount}", sP4);
+						strProducts = strProducts.Replace("{VatAmount}", _priceFormatter.FormatPrice(vatAmountInCustomerCurrency, true, order.CustomerCurrencyCode, lang, false));
 						productsS += strProducts;
 					}
 					
@@ -1601,10 +1564,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 					if (order.RedeemedRewardPointsEntry != null)
 					{
-						string rwS1 = string.Format(_localizationService.GetResource("PDFInvoice.RewardPoints", lang.Id, true, "", false), -order.RedeemedRewardPointsEntry.Points);
-						string rwS2 = _priceFormatter.FormatPrice(-_currencyService.ConvertCurrency(order.RedeemedRewardPointsEntry.UsedAmount, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang);
-						strHeader = strHeader.Replace("{RewardPoints}", rwS1);
-						strHeader = strHeader.Replace("{RewardPointsAmount}", rwS2);
+						strHeader = strHeader.Replace("{RewardPoints}", string.Format(_localizationService.GetResource("PDFInvoice.RewardPoints", lang.Id, true, "", false), -order.RedeemedRewardPointsEntry.Points));
+						strHeader = strHeader.Replace("{RewardPointsAmount}", _priceFormatter.FormatPrice(-_currencyService.ConvertCurrency(order.RedeemedRewardPointsEntry.UsedAmount, order.CurrencyRate), true, order.CustomerCurrencyCode, false, lang));
 					}
 
 					strHeader = strHeader.Replace("{RewardPoints}", "");
