@@ -258,7 +258,7 @@ namespace Nop.Plugin.Misc.Pdf
 
         public bool Authenticate()
         {
-            Nop.Core.Domain.Customers.Customer customer = _workContext.CurrentCustomer;
+            Customer customer = _workContext.CurrentCustomer;
 
             if (customer.IsAdmin())
                 return true;

@@ -344,8 +344,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					strHeader = strHeader.Replace("{CustomerDateOfBirth}", customerDoB);
 					strHeader = strHeader.Replace("{Today}", DateTime.Now.ToString(myHtmlpdfSettings.CustomDateFormatString));
 					strHeader = strHeader.Replace("{CustomerId}", order.CustomerId.ToString());
-					string oStatus = order.Customer.IsGuest() ? "Guest" : "Registered";
-					strHeader = strHeader.Replace("{CustomerStatus}", oStatus);
+					string customerStatus = order.Customer.IsGuest() ? "Guest" : "Registered";
+					strHeader = strHeader.Replace("{CustomerStatus}", customerStatus);
 					strHeader = strHeader.Replace("{OrderStatus}", order.OrderStatus.GetLocalizedEnum(_localizationService, lang.Id));
 					strHeader = strHeader.Replace("{PaymentStatus}", order.PaymentStatus.GetLocalizedEnum(_localizationService, lang.Id));
 					strHeader = strHeader.Replace("{ShippingStatus}", order.ShippingStatus.GetLocalizedEnum(_localizationService, lang.Id));
@@ -356,9 +356,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					strHeader = strHeader.Replace("{LanguageId}", order.CustomerLanguageId.ToString());
 					strHeader = strHeader.Replace("{LanguageId}", order.CustomerLanguageId.ToString());
 					strHeader = strHeader.Replace("{CustomerTaxDisplayTypeId}", order.CustomerTaxDisplayTypeId.ToString());
-					string cct = "";
-					cct = _encryptionService.DecryptText(order.MaskedCreditCardNumber, "");
-					strHeader = strHeader.Replace("{MaskedCreditCardNumber}", string.IsNullOrEmpty(order.MaskedCreditCardNumber) ? "" : cct);
+					string maskedCreditCardNumber = _encryptionService.DecryptText(order.MaskedCreditCardNumber, "");
+					strHeader = strHeader.Replace("{MaskedCreditCardNumber}", string.IsNullOrEmpty(order.MaskedCreditCardNumber) ? "" : maskedCreditCardNumber);
 					strHeader = strHeader.Replace("{OrderDate}", _dateTimeHelper.ConvertToUserTime(order.CreatedOnUtc, DateTimeKind.Utc).ToString(myHtmlpdfSettings.CustomDateFormatString));
 					strHeader = strHeader.Replace("{OrderDate_Year}", _dateTimeHelper.ConvertToUserTime(order.CreatedOnUtc, DateTimeKind.Utc).ToString("yyyy"));
 					strHeader = strHeader.Replace("{OrderDate_Month}", _dateTimeHelper.ConvertToUserTime(order.CreatedOnUtc, DateTimeKind.Utc).ToString("MM"));
@@ -404,7 +403,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 					strHeader = strHeader.Replace("{CardType}", _encryptionService.DecryptText(order.CardType, ""));
 					strHeader = strHeader.Replace("{CardName}", _encryptionService.DecryptText(order.CardName, ""));
-					strHeader = strHeader.Replace("{CardNumber}", cct);
+					strHeader = strHeader.Replace("{CardNumber}", maskedCreditCardNumber);
 					strHeader = strHeader.Replace("{CardCvv2}", "");
 
 					var paymentMethod = _paymentService.LoadPaymentMethodBySystemName(order.PaymentMethodSystemName);
@@ -416,24 +415,24 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					// Reverse Charge
 					if (strHeader.Contains("{ReverseCharge}"))
 					{
-						var ReverseCharge = _localizationService.GetResource("HtmlPDFInvoice.NoReverseCharge", lang.Id, true, "", false);
+						var reverseCharge = _localizationService.GetResource("HtmlPDFInvoice.NoReverseCharge", lang.Id, true, "", false);
 						if (order.BillingAddress != null)
 							if (order.BillingAddress.Country != null)
 								if (order.BillingAddress.Country.SubjectToVat)
 								{
 									if (order.OrderItems.Where(x => x.UnitPriceExclTax == x.UnitPriceInclTax).Count().ToString() != "0")
 									{
-										ReverseCharge = _localizationService.GetResource("HtmlPDFInvoice.ReverseCharge", lang.Id, true, "", false);
+										reverseCharge = _localizationService.GetResource("HtmlPDFInvoice.ReverseCharge", lang.Id, true, "", false);
 									}
 								}
 								else
 								{
 									if (order.OrderItems.Where(x => x.UnitPriceExclTax == x.UnitPriceInclTax).Count().ToString() != "0")
 									{
-										ReverseCharge = _localizationService.GetResource("HtmlPDFInvoice.ReverseCharge2", lang.Id, true, "", false);
+										reverseCharge = _localizationService.GetResource("HtmlPDFInvoice.ReverseCharge2", lang.Id, true, "", false);
 									}
 								}
-						strHeader = strHeader.Replace("{ReverseCharge}", ReverseCharge);
+						strHeader = strHeader.Replace("{ReverseCharge}", reverseCharge);
 					}
 
 					if (order.ShippingAddress != null)
@@ -540,37 +539,37 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					
 					if (strHeader.IndexOf("{CouponCode}") > 0)
 					{
-						string couponss = "";
+						string couponCodes = "";
 						foreach (DiscountUsageHistory historyItem in order.DiscountUsageHistory)
-							couponss = couponss + historyItem.Discount.CouponCode + ";";
-						if (couponss.Length > 0)
-							couponss = couponss.Substring(0, couponss.Length - 1);
-						strHeader = strHeader.Replace("{CouponCode}", couponss);
+							couponCodes = couponCodes + historyItem.Discount.CouponCode + ";";
+						if (couponCodes.Length > 0)
+							couponCodes = couponCodes.Substring(0, couponCodes.Length - 1);
+						strHeader = strHeader.Replace("{CouponCode}", couponCodes);
 					}
 
 					if (strHeader.IndexOf("{DiscountName}") > 0)
 					{
-						string couponss = "";
+						string discountNames = "";
 						foreach (DiscountUsageHistory historyItem in order.DiscountUsageHistory)
-							couponss = couponss + historyItem.Discount.Name + ";";
-						if (couponss.Length > 0)
-							couponss = couponss.Substring(0, couponss.Length - 1);
-						strHeader = strHeader.Replace("{DiscountName}", couponss);
+							discountNames = discountNames + historyItem.Discount.Name + ";";
+						if (discountNames.Length > 0)
+							discountNames = discountNames.Substring(0, discountNames.Length - 1);
+						strHeader = strHeader.Replace("{DiscountName}", discountNames);
 					}
 					
 					if (strHeader.IndexOf("{GiftCard}") > 0)
 					{
-						string giftCardss = "";
+						string giftCards = "";
 						decimal giftCardAmount= 0;
 						foreach (GiftCardUsageHistory historyItem in order.GiftCardUsageHistory)
 						{
-							giftCardss = giftCardss + historyItem.GiftCard.GiftCardCouponCode + "; ";
+							giftCards = giftCards + historyItem.GiftCard.GiftCardCouponCode + "; ";
 							giftCardAmount = giftCardAmount + historyItem.UsedValue;
 						}
 						
-						if (giftCardss.Length > 0)
-							giftCardss = giftCardss.Substring(0, giftCardss.Length - 2);
-						strHeader = strHeader.Replace("{GiftCard}", giftCardss);
+						if (giftCards.Length > 0)
+							giftCards = giftCards.Substring(0, giftCards.Length - 2);
+						strHeader = strHeader.Replace("{GiftCard}", giftCards);
 						decimal giftCardAmountInCustomerCurrency = _currencyService.ConvertCurrency(giftCardAmount, order.CurrencyRate);
 						strHeader = strHeader.Replace("{GiftCardAmount}", _priceFormatter.FormatPrice(giftCardAmountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 						strHeader = strHeader.Replace("{GiftCardAmountWithoutSuffix}", formatPriceString(giftCardAmountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
@@ -644,8 +643,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						strProducts = strProducts.Replace("{EAN}", product.Gtin);
 						strProducts = strProducts.Replace("{ProductShortDescription}", string.IsNullOrEmpty(product.ShortDescription) ? "" : product.ShortDescription);
 
-						var srpod = _vendorService.GetVendorById(product.VendorId);
-						var vendorName = srpod != null ? srpod.Name : "";
+						var vendor = _vendorService.GetVendorById(product.VendorId);
+						var vendorName = vendor != null ? vendor.Name : "";
 						strProducts = strProducts.Replace("{VendorName}", vendorName);
 
 						if (strProducts.IndexOf("{ProductUrl}") > 0)
@@ -754,19 +753,19 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						{
 							if (customerAttribute.AttributeControlType == AttributeControlType.TextBox || customerAttribute.AttributeControlType == AttributeControlType.MultilineTextbox)
 							{
-								var nn = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
-								string allNNs = string.Join(string.Empty, nn.ToArray());
-								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", allNNs);
+								var values = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
+								string valuesText = string.Join(string.Empty, values.ToArray());
+								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", valuesText);
 							}
 							if (customerAttribute.AttributeControlType == AttributeControlType.Checkboxes || customerAttribute.AttributeControlType == AttributeControlType.DropdownList || customerAttribute.AttributeControlType == AttributeControlType.RadioList)
 							{
-								var nn = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
-								string allNNs = "";
-								foreach (var its in nn)
+								var values = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
+								string valuesText = "";
+								foreach (var value in values)
 								{
-									allNNs = allNNs + " " + customerAttribute.CustomerAttributeValues.Where(x => x.Id == Convert.ToInt32(its)).FirstOrDefault().Name;
+									valuesText = valuesText + " " + customerAttribute.CustomerAttributeValues.Where(x => x.Id == Convert.ToInt32(value)).FirstOrDefault().Name;
 								}
-								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", allNNs);
+								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", valuesText);
 							}
 						}
 					}
@@ -939,13 +938,13 @@ namespace Nop.Plugin.Misc.Pdf.Services
 		{
 			if (!(element is PdfPTable))
 				return;
-			PdfPTable pdfPTablek = (PdfPTable)element;
-			pdfPTablek.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
-			pdfPTablek.DefaultCell.NoWrap = false;
+			PdfPTable table = (PdfPTable)element;
+			table.RunDirection = PdfWriter.RUN_DIRECTION_RTL;
+			table.DefaultCell.NoWrap = false;
 
-			for (int k = 0; k < pdfPTablek.Rows.Count; k++)
+			for (int k = 0; k < table.Rows.Count; k++)
 			{
-				PdfPRow pdfPRow = pdfPTablek.Rows[k];
+				PdfPRow pdfPRow = table.Rows[k];
 				foreach (PdfPCell pdfPCell in pdfPRow.GetCells())
 				{
 					if (pdfPCell == null)
@@ -954,9 +953,9 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					pdfPCell.NoWrap = false;
 					if (pdfPCell.CompositeElements != null)
 					{
-						foreach (IElement ttP in pdfPCell.CompositeElements)
+						foreach (IElement child in pdfPCell.CompositeElements)
 						{
-							SetRunDirectionRtl(ttP);
+							SetRunDirectionRtl(child);
 						}
 					}
 				}
@@ -966,9 +965,9 @@ namespace Nop.Plugin.Misc.Pdf.Services
 		/// Puts string with format value based on ShowCurrency setting
 		/// </summary>
 		/// <param name="item">Decimal price</param>
-		/// <param name="if2"> SowCurrency setting</param>
+		/// <param name="showCurrency">ShowCurrency setting</param>
 		/// <param name="currency">Currency</param>
-		private string formatPriceString(decimal item, bool if2, Currency currency)
+		private string formatPriceString(decimal item, bool showCurrency, Currency currency)
 		{
 			if (currency == null)
 				throw new ArgumentNullException("targetCurrency");
@@ -989,7 +988,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					return strReturn;
 				}
 			}
-			if (if2)
+			if (showCurrency)
 				strReturn = string.Format("{0} ({1})", strReturn, currency.CurrencyCode);
 			return strReturn;
 		}
@@ -1288,8 +1287,8 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					strHeader = strHeader.Replace("{CustomerEmail}", order.Customer.Email);
 					strHeader = strHeader.Replace("{Today}", DateTime.Now.ToString(myHtmlpdfSettings.CustomDateFormatString));
 					strHeader = strHeader.Replace("{CustomerId}", order.CustomerId.ToString());
-					string oStatus = order.Customer.IsGuest() ? "Guest" : "Registered";
-					strHeader = strHeader.Replace("{CustomerStatus}", oStatus);
+					string customerStatus = order.Customer.IsGuest() ? "Guest" : "Registered";
+					strHeader = strHeader.Replace("{CustomerStatus}", customerStatus);
 					strHeader = strHeader.Replace("{OrderStatus}", order.OrderStatus.GetLocalizedEnum(_localizationService, lang.Id));
 					strHeader = strHeader.Replace("{PaymentStatus}", order.PaymentStatus.GetLocalizedEnum(_localizationService, lang.Id));
 					strHeader = strHeader.Replace("{ShippingStatus}", order.ShippingStatus.GetLocalizedEnum(_localizationService, lang.Id));
@@ -1318,18 +1317,18 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					// RCTI
 					if (strHeader.Contains("{ReverseCharge}"))
 					{
-						var ReverseCharge = "";
+						var reverseCharge = "";
 						if (order.BillingAddress != null)
 							if (order.BillingAddress.Country != null)
 								if (order.BillingAddress.Country.SubjectToVat)
 								{
 									if (order.OrderItems.Where(x => x.UnitPriceExclTax == x.UnitPriceInclTax).Count().ToString() != "0")
 									{
-										ReverseCharge = _localizationService.GetResource("HtmlPDFInvoice.ReverseCharge", lang.Id, true, "", false);
+										reverseCharge = _localizationService.GetResource("HtmlPDFInvoice.ReverseCharge", lang.Id, true, "", false);
 									}
 								}
 
-						strHeader = strHeader.Replace("{ReverseCharge}", ReverseCharge);
+						strHeader = strHeader.Replace("{ReverseCharge}", reverseCharge);
 					}
 
 					string customValuesS = "";
@@ -1585,19 +1584,19 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						{
 							if (customerAttribute.AttributeControlType == AttributeControlType.TextBox || customerAttribute.AttributeControlType == AttributeControlType.MultilineTextbox)
 							{
-								var nn = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
-								string allNNs = string.Join(string.Empty, nn.ToArray());
-								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", allNNs);
+								var values = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
+								string valuesText = string.Join(string.Empty, values.ToArray());
+								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", valuesText);
 							}
 							if (customerAttribute.AttributeControlType == AttributeControlType.Checkboxes || customerAttribute.AttributeControlType == AttributeControlType.DropdownList || customerAttribute.AttributeControlType == AttributeControlType.RadioList)
 							{
-								var nn = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
-								string allNNs = "";
-								foreach (var its in nn)
+								var values = _customerAttributeParser.ParseValues(customerAttributesXmlAttribute.Value, customerAttribute.Id);
+								string valuesText = "";
+								foreach (var value in values)
 								{
-									allNNs = allNNs + " " + customerAttribute.CustomerAttributeValues.Where(x => x.Id == Convert.ToInt32(its)).FirstOrDefault().Name;
+									valuesText = valuesText + " " + customerAttribute.CustomerAttributeValues.Where(x => x.Id == Convert.ToInt32(value)).FirstOrDefault().Name;
 								}
-								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", allNNs);
+								strHeader = strHeader.Replace("{htmlPDF." + customerAttribute.Name + "}", valuesText);
 							}
 						}
 					}
