@@ -187,9 +187,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 
 
-            var numberOfOrders = orders.Count;
 			var ordCount = 0;
-			int orderCounter = 0;
 			var numberOfPagesPerOrder = 1;
 
 			foreach (var order in orders)
@@ -928,7 +926,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						}
 						doc.Add(htmlarraylist[k]);
 					}
-					orderCounter++;
 					doc.NewPage();
 				}
 			}
@@ -1098,9 +1095,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 			var attributesFont2 = GetFont();
 			attributesFont2.SetStyle(Font.ITALIC);
 
-			var numberOfOrders = shipments.Count;
 			var ordCount = 0;
-			int orderCounter = 0;
 			var numberOfPagesPerOrder = 1;
 
 			foreach (var shipment in shipments)
@@ -1766,7 +1761,6 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 					}
 
-					orderCounter++;
 					doc.NewPage();
 				}
 				
