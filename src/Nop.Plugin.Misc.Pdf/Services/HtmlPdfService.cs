@@ -847,26 +847,26 @@ namespace Nop.Plugin.Misc.Pdf.Services
 													}
 													if (xv is PdfPTable)
 													{
-														PdfPTable vTt = (PdfPTable)xv;
-														foreach (PdfPRow pdfPRtt in vTt.Rows)
+														PdfPTable innerTable = (PdfPTable)xv;
+														foreach (PdfPRow innerRow in innerTable.Rows)
 														{
-															PdfPCell[] cellstt = pdfPRtt.GetCells();
-															foreach (PdfPCell celltt in cellstt)
+															PdfPCell[] innerCells = innerRow.GetCells();
+															foreach (PdfPCell innerCell in innerCells)
 															{
-																if (celltt != null)
+																if (innerCell != null)
 																{
-																	if (celltt.Phrase != null)
+																	if (innerCell.Phrase != null)
 																	{
 																		Font xf = this.GetFont();
-																		var xo = celltt.Phrase.Font;
+																		var xo = innerCell.Phrase.Font;
 																		xf.SetStyle(xo.Style);
 																		xf.Size = xo.Size;
 																		xf.Color = xo.Color;
 																		if (xo.Color != null)
 																			xf.SetColor(xo.Color.R, xo.Color.G, xo.Color.B);
-																		celltt.Phrase.Font = xf;
+																		innerCell.Phrase.Font = xf;
 																	}
-																	foreach (IElement xe in celltt.CompositeElements)
+																	foreach (IElement xe in innerCell.CompositeElements)
 																	{
 																		for (int l = 0; l <= (xe.Chunks.Count - 1); l++)
 																		{
@@ -1679,26 +1679,26 @@ namespace Nop.Plugin.Misc.Pdf.Services
 													}
 													if (xv is PdfPTable)
 													{
-														PdfPTable vTt = (PdfPTable)xv;
-														foreach (PdfPRow pdfPRtt in vTt.Rows)
+														PdfPTable innerTable = (PdfPTable)xv;
+														foreach (PdfPRow innerRow in innerTable.Rows)
 														{
-															PdfPCell[] cellstt = pdfPRtt.GetCells();
-															foreach (PdfPCell celltt in cellstt)
+															PdfPCell[] innerCells = innerRow.GetCells();
+															foreach (PdfPCell innerCell in innerCells)
 															{
-																if (celltt != null)
+																if (innerCell != null)
 																{
-																	if (celltt.Phrase != null)
+																	if (innerCell.Phrase != null)
 																	{
 																		Font xf = this.GetFont();
-																		var xo = celltt.Phrase.Font;
+																		var xo = innerCell.Phrase.Font;
 																		xf.SetStyle(xo.Style);
 																		xf.Size = xo.Size;
 																		xf.Color = xo.Color;
 																		if (xo.Color != null)
 																			xf.SetColor(xo.Color.R, xo.Color.G, xo.Color.B);
-																		celltt.Phrase.Font = xf;
+																		innerCell.Phrase.Font = xf;
 																	}
-																	foreach (IElement xe in celltt.CompositeElements)
+																	foreach (IElement xe in innerCell.CompositeElements)
 																	{
 																		for (int l = 0; l <= (xe.Chunks.Count - 1); l++)
 																		{
