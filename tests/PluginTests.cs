@@ -28,6 +28,7 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             var localization = host.Resolve<ILocalizationService>();
             Assert.Equal("Order ID", localization.GetResource("HtmlPDFInvoice.OrderId", 1));
             Assert.Equal("Page {0} of", localization.GetResource("Plugins.Misc.Pdf.PagingText", 2));
+            Assert.Equal("Packaging slip footer (max 2000 characters)", localization.GetResource("Plugins.Misc.Pdf.ShipmentFooter.hint", 1));
             Assert.True(new PluginFinder().GetPluginDescriptorBySystemName("Misc.PDF").Installed);
         }
 

@@ -106,7 +106,7 @@ namespace Nop.Plugin.Misc.Pdf
             this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.CustomDateFormatString.link", "https://msdn.microsoft.com/en-us/library/8kb3ddd4(v=vs.110).aspx");
             this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.CustomDateFormatString.hint", "Custom date format string");
             this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.ShipmentFooter", "Packaging slip footer (max 2000 characters)");
-            this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.ShipmentFooter", "Packaging slip footer (max 2000 characters)");
+            this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.ShipmentFooter.hint", "Packaging slip footer (max 2000 characters)");
             this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.ShipmentProducts", "Packaging slip products (max 2000 characters)");
             this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.ShipmentProducts.hint", "Packaging slip products (max 2000 characters)");
             this.AddOrUpdatePluginLocaleResource("Plugins.Misc.Pdf.ShipmentDescription", "Packaging slip description (max 2000 characters)");
