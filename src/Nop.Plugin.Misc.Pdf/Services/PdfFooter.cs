@@ -202,7 +202,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
         {
             get
             {
-                if (_pagingFontSize < 0)
+                if (_pagingFontSize <= 0)
                     return 8;
                 return _pagingFontSize;
             }
@@ -279,9 +279,11 @@ namespace Nop.Plugin.Misc.Pdf.Services
             }
             catch (DocumentException)
             {
+                throw;
             }
             catch (System.IO.IOException)
             {
+                throw;
             }
         }
 
