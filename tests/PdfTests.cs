@@ -60,6 +60,18 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             Assert.Equal(2, Count(string.Join(" ", TestHost.Pages(pdf)), "Order ID: 1 "));
             using (var document = PdfDocument.Open(pdf))
                 Assert.All(document.GetPages(), p => Assert.True(p.Width > p.Height));
+
+            // a store that prints upright, after one that prints across, on letter paper
+            host.SetSetting("pdfsettings.letterpagesizeenabled", true);
+            host.Restart();
+            host.SetSetting("HtmlPdfSettings.HorizontalOrientation", false, 2);
+            var upright = host.Order(2);
+            upright.StoreId = 2;
+            using (var document = PdfDocument.Open(host.PrintInvoices(new[] { host.Order(1), upright })))
+            {
+                Assert.Equal(new[] { 792.0, 612.0 }, new[] { document.GetPage(1).Width, document.GetPage(1).Height });
+                Assert.Equal(new[] { 612.0, 792.0 }, new[] { document.GetPage(document.NumberOfPages).Width, document.GetPage(document.NumberOfPages).Height });
+            }
         }
 
         [Fact]
@@ -67,12 +79,16 @@ namespace Nop.Plugin.Misc.Pdf.Tests
         {
             var host = StartWithoutLogo();
             host.SetSetting("HtmlPdfSettings.ShowPagingFooter", true);
+            host.SetSetting("HtmlPdfSettings.FooterPagingFontSize", 0);
             host.SetSetting("HtmlPdfSettings.ConstHeader", "<p>ACME constant header</p>");
             host.SetSetting("HtmlPdfSettings.ConstFooter", "<p>@T(HtmlPDFInvoice.Company) constant footer</p>");
 
-            var pages = TestHost.Pages(host.PrintInvoices(new[] { host.Order(1), host.Order(2) }));
+            var pdf = host.PrintInvoices(new[] { host.Order(1), host.Order(2) });
+            var pages = TestHost.Pages(pdf);
 
             Assert.True(pages.Length >= 2);
+            using (var document = PdfDocument.Open(pdf))
+                Assert.Equal(8.0, Math.Round(document.GetPage(1).GetWords().First(w => w.Text == "Page").Letters[0].PointSize, 1));
             for (int i = 0; i < pages.Length; i++)
             {
                 Assert.Contains("ACME constant header", pages[i]);
@@ -121,6 +137,23 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             var mugs = second.OrderItems.First();
             mugs.UnitPriceExclTax = 12.60m; mugs.UnitPriceInclTax = 14.99m; mugs.PriceExclTax = 37.80m; mugs.PriceInclTax = 44.97m;
             Assert.Contains("Rate 19: $7.17 net $37.80 gross $44.97", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { second }))));
+        }
+
+        [Fact]
+        public void Discounts_are_negative_a_leading_token_is_filled_and_a_missing_currency_prints()
+        {
+            var host = StartWithoutLogo();
+            host.SetSetting("HtmlPdfSettings.Header", "{CouponCode}<p>Order {OrderId}</p>");
+            host.SetSetting("HtmlPdfSettings.Footer", "<p>D[{OrderDiscount}] W[{OrderDiscountWithoutSuffix}] T[{OrderTotalWithoutSuffix}]</p>");
+            var order = host.Order(1);
+            order.OrderDiscount = 2.5m;
+
+            var text = string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { order })));
+
+            Assert.DoesNotContain("{CouponCode}", text);
+            Assert.Contains("D[($2.50)] W[($2.50)]", text);
+            order.CustomerCurrencyCode = "EUR";
+            Assert.Contains("T[35.00 (EUR)]", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { order }))));
         }
 
         [Fact]
@@ -192,7 +225,10 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             host.SetSetting("HtmlPdfSettings.BarCodeTextOrder", "Order {N}");
             using (var document = PdfDocument.Open(host.PrintInvoices(new[] { host.Order(1) })))
                 Assert.Single(document.GetPage(1).GetImages());
-            Assert.NotEmpty(Directory.GetFiles(CommonHelper.MapPath("~/content/images/thumbs/"), "br_1_*.jpg"));
+            var barcodes = Directory.GetFiles(CommonHelper.MapPath("~/content/images/thumbs/"), "br_1_*.jpg").Length;
+            Assert.NotEqual(0, barcodes);
+            host.PrintInvoices(new[] { host.Order(1) });
+            Assert.Equal(barcodes, Directory.GetFiles(CommonHelper.MapPath("~/content/images/thumbs/"), "br_1_*.jpg").Length);
         }
 
         [Fact]
@@ -264,6 +300,9 @@ namespace Nop.Plugin.Misc.Pdf.Tests
             var original = File.ReadAllText(path);
             try
             {
+                File.Delete(path);
+                Assert.Contains("Order ID: 1", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) }))));
+
                 File.WriteAllText(path, original.Replace("return header;", "return \"<p>Scripted for \" + order.Customer.Email + \"</p>\" + header;"));
                 Assert.DoesNotContain("Scripted for", string.Join(" ", TestHost.Pages(host.PrintInvoices(new[] { host.Order(1) }))));
 

@@ -180,10 +180,9 @@ namespace Nop.Plugin.Misc.Pdf.Services
 			pdfWriter.PageEvent = pdfFooter;
 
 			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "Misc.PDF", "ScriptPDFPlugin.txt");
-            string code = File.ReadAllText(path);
             
 
-            var scriptClass = CSScript.Evaluator.LoadCode(code);
+            dynamic scriptClass = null;
 
 
 
@@ -201,11 +200,13 @@ namespace Nop.Plugin.Misc.Pdf.Services
 				HtmlPdfSettings myHtmlpdfSettings = _settingContext.LoadSetting<HtmlPdfSettings>(order.StoreId);
 				if (myHtmlpdfSettings.UseScript == true)
 				{
+					if (scriptClass == null)
+						scriptClass = CSScript.Evaluator.LoadCode(File.ReadAllText(path));
 					myHtmlpdfSettings.Header = scriptClass.InvoiceHeaderBefore(myHtmlpdfSettings.Header, order);
 					myHtmlpdfSettings.Footer = scriptClass.InvoiceFooterBefore(myHtmlpdfSettings.Footer, order);
 					myHtmlpdfSettings.Description = scriptClass.InvoiceDescriptionBefore(myHtmlpdfSettings.Description, order);
 				}
-				var currency = _currencyService.GetCurrencyByCode(order.CustomerCurrencyCode);
+				var currency = _currencyService.GetCurrencyByCode(order.CustomerCurrencyCode) ?? new Currency { CurrencyCode = order.CustomerCurrencyCode };
 
 
 				string pattern = @"@T\((.*?)\)";
@@ -302,8 +303,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 				
 				numberOfPagesPerOrder = myHtmlpdfSettings.InvoicePrintCopy > 0 ? myHtmlpdfSettings.InvoicePrintCopy : numberOfPagesPerOrder;
 
-				if (myHtmlpdfSettings.HorizontalOrientation)
-					doc.SetPageSize(PageSize.A4.Rotate());
+				doc.SetPageSize(myHtmlpdfSettings.HorizontalOrientation ? orientation.Rotate() : orientation);
 				doc.SetMargins(myHtmlpdfSettings.InvoiceMarginLeft, myHtmlpdfSettings.InvoiceMarginRight, myHtmlpdfSettings.InvoiceMarginTop, myHtmlpdfSettings.InvoiceMarginBottom);
 
 			    for (int i = 0; i < numberOfPagesPerOrder; i++)
@@ -505,7 +505,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 					decimal orderDiscountInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderDiscount, order.CurrencyRate);
 					strHeader = strHeader.Replace("{OrderDiscount}", _priceFormatter.FormatPrice(-orderDiscountInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
-					strHeader = strHeader.Replace("{OrderDiscountWithoutSuffix}", formatPriceString(orderDiscountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
+					strHeader = strHeader.Replace("{OrderDiscountWithoutSuffix}", formatPriceString(-orderDiscountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 
 					decimal orderShippingInclTaxInCustomerCurrency = _currencyService.ConvertCurrency(order.OrderShippingInclTax, order.CurrencyRate);
 					strHeader = strHeader.Replace("{OrderShippingInclTax}", _priceFormatter.FormatShippingPrice(orderShippingInclTaxInCustomerCurrency, true, order.CustomerCurrencyCode, lang, true));
@@ -535,7 +535,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 					strHeader = strHeader.Replace("{OrderNet}", _priceFormatter.FormatPrice(orderNetInCustomerCurrency, true, order.CustomerCurrencyCode, false, lang));
 					strHeader = strHeader.Replace("{OrderNetWithoutSuffix}", formatPriceString(orderNetInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 					
-					if (strHeader.IndexOf("{CouponCode}") > 0)
+					if (strHeader.IndexOf("{CouponCode}") >= 0)
 					{
 						string couponCodes = "";
 						foreach (DiscountUsageHistory historyItem in order.DiscountUsageHistory)
@@ -545,7 +545,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						strHeader = strHeader.Replace("{CouponCode}", couponCodes);
 					}
 
-					if (strHeader.IndexOf("{DiscountName}") > 0)
+					if (strHeader.IndexOf("{DiscountName}") >= 0)
 					{
 						string discountNames = "";
 						foreach (DiscountUsageHistory historyItem in order.DiscountUsageHistory)
@@ -555,7 +555,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						strHeader = strHeader.Replace("{DiscountName}", discountNames);
 					}
 					
-					if (strHeader.IndexOf("{GiftCard}") > 0)
+					if (strHeader.IndexOf("{GiftCard}") >= 0)
 					{
 						string giftCards = "";
 						decimal giftCardAmount= 0;
@@ -573,7 +573,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						strHeader = strHeader.Replace("{GiftCardAmountWithoutSuffix}", formatPriceString(giftCardAmountInCustomerCurrency, _htmlpdfSettings.ShowCurrency, currency));
 					}
 
-					if (strHeader.IndexOf("{TaxRates}") > 0)
+					if (strHeader.IndexOf("{TaxRates}") >= 0)
 					{
 						var taxRatesDict = order.TaxRatesDictionary;
 						string strTax = "";
@@ -608,7 +608,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						if (vendorId > 0)
 							if (product.VendorId != vendorId) continue;
 
-						if (strProducts.IndexOf("{ProductPicture}") > 0)
+						if (strProducts.IndexOf("{ProductPicture}") >= 0)
 						{
 							string pathPicture = "";
 							var picture = _pictureService.GetPicturesByProductId(product.Id, 1).FirstOrDefault();
@@ -645,7 +645,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						var vendorName = vendor != null ? vendor.Name : "";
 						strProducts = strProducts.Replace("{VendorName}", vendorName);
 
-						if (strProducts.IndexOf("{ProductUrl}") > 0)
+						if (strProducts.IndexOf("{ProductUrl}") >= 0)
 						{
 							var productUrl = _webHelper.GetStoreLocation() + product.GetSeName();
 							productUrl = productUrl.Replace("https", "http");
@@ -653,7 +653,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						}
 
 
-						if (strProducts.IndexOf("{CategoryName}") > 0)
+						if (strProducts.IndexOf("{CategoryName}") >= 0)
 						{
 							var productCategory = product.ProductCategories.FirstOrDefault();
 							if (productCategory != null)
@@ -661,7 +661,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 								strProducts = strProducts.Replace("{CategoryName}", productCategory.Category.Name);
 							}
 						}
-						if (strProducts.IndexOf("{ManufacturerName}") > 0)
+						if (strProducts.IndexOf("{ManufacturerName}") >= 0)
 						{
 							var productManufacturer = product.ProductManufacturers.FirstOrDefault();
 							if (productManufacturer != null)
@@ -1053,11 +1053,12 @@ namespace Nop.Plugin.Misc.Pdf.Services
 				r = _webHelper.GetStoreLocation();
 			var barcodeBitmap = writer.Write(r);
 			// storing barcode image
-			string newFileSpec = CommonHelper.MapPath("~/content/images/thumbs/") + string.Format("br_{0}_{1}.jpg", order.Id, Guid.NewGuid().ToString());
-			using (var fs = new FileStream(newFileSpec, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+			string newFileSpec = CommonHelper.MapPath("~/content/images/thumbs/") + string.Format("br_{0}_{1}.jpg", order.Id, shipment != null ? shipment.Id : 0);
+			using (var fs = new FileStream(newFileSpec, FileMode.Create, FileAccess.ReadWrite))
 			{
 				barcodeBitmap.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
 			}
+			barcodeBitmap.Dispose();
 			return newFileSpec;
 		}
 
@@ -1239,8 +1240,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 
 				numberOfPagesPerOrder = myHtmlpdfSettings.SlipPrintCopy > 0 ? myHtmlpdfSettings.SlipPrintCopy : numberOfPagesPerOrder;
 
-				if (myHtmlpdfSettings.HorizontalOrientation)
-					doc.SetPageSize(PageSize.A4.Rotate());
+				doc.SetPageSize(myHtmlpdfSettings.HorizontalOrientation ? orientation.Rotate() : orientation);
 				doc.SetMargins(myHtmlpdfSettings.SlipMarginLeft, myHtmlpdfSettings.SlipMarginRight, myHtmlpdfSettings.SlipMarginTop, myHtmlpdfSettings.SlipMarginBottom);
 
 				for (int i = 0; i < numberOfPagesPerOrder; i++)
@@ -1530,7 +1530,7 @@ namespace Nop.Plugin.Misc.Pdf.Services
 						strProducts = strProducts.Replace("{ShipmentItemWeight}", orderItem.ItemWeight.HasValue ? string.Format("{0:F2} [{1}]", orderItem.ItemWeight.Value, baseWeight) : " ");
 						strProducts = strProducts.Replace("{ShipmentItemDimensions}", string.Format("{0:F2} x {1:F2} x {2:F2} [{3}]", orderItem.Product.Length, orderItem.Product.Width, orderItem.Product.Height, baseDimension));
 
-						if (strProducts.IndexOf("{ProductPicture}") > 0)
+						if (strProducts.IndexOf("{ProductPicture}") >= 0)
 						{
 							string pathPicture = "";
 							var picture = _pictureService.GetPicturesByProductId(product.Id, 1).FirstOrDefault();
